@@ -40,7 +40,7 @@ namespace RoR2 {
         }
     }
 
-    public enum BodyIndex { None = -1 }
+    public enum BodyIndex { }
 
     public static class BodyCatalog {
         public static readonly ResourceAvailability availability = new ResourceAvailability();

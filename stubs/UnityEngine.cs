@@ -93,7 +93,7 @@ namespace UnityEngine {
 }
 
 namespace UnityEngine.Rendering {
-    public enum ShadowCastingMode { Off, On }
+    public enum ShadowCastingMode { On }
 }
 
 namespace UnityEngine.AddressableAssets {
